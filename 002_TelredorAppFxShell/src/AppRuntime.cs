@@ -179,9 +179,9 @@ namespace Telredor.AppFx.Shell
 
             try
             {
-                // file looks like "./plugin\x.dll", so this concatenates StartupPath +
-                // "./plugin\x.dll". LoadFile needs an absolute path.
-                return Assembly.LoadFile(Application.StartupPath + file);
+                // file looks like "./plugin\x.dll", so this joins it onto StartupPath, as
+                // LoadFile needs an absolute path.
+                return Assembly.LoadFile(Path.Combine(Application.StartupPath, file));
             }
             catch (Exception exp)
             {

@@ -141,6 +141,7 @@ namespace Telredor.AppFx.Shell
                 LogException(exp);
                 return;
             }
+            AppRuntime.m_background.RunWorkerAsync();
 
             #region Authorize
             IAuthService authSvc;

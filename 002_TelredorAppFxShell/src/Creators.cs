@@ -1,0 +1,41 @@
+namespace Telredor.TT
+{
+    public class Creator_Biz_1003 : IEntityCreator { }
+    public class Creator_Func_1003 : IEntityCreator { }
+    public class Creator_Biz_1004 : IEntityCreator { }
+    public class Creator_Func_1004 : IEntityCreator { }
+    public class Creator_Biz_4003 : IEntityCreator { }
+    public class Creator_Func_4003 : IEntityCreator { }
+    public class Creator_Biz_2003 : IEntityCreator { }
+    public class Creator_Func_2003 : IEntityCreator { }
+    public class Creator_Biz_1007 : IEntityCreator { }
+    public class Creator_Func_1007 : IEntityCreator { }
+    public class Creator_Biz_2004 : IEntityCreator { }
+    public class Creator_Func_2004 : IEntityCreator { }
+    public class Creator_Biz_1006 : IEntityCreator { }
+    public class Creator_Func_1006 : IEntityCreator { }
+    public class Creator_Biz_1012 : IEntityCreator { }
+    public class Creator_Func_1012 : IEntityCreator { }
+    public class Creator_Biz_1011 : IEntityCreator { }
+    public class Creator_Func_1011 : IEntityCreator { }
+    public class Creator_Biz_1009 : IEntityCreator { }
+    public class Creator_Func_1009 : IEntityCreator { }
+    public class Creator_Biz_1010 : IEntityCreator { }
+    public class Creator_Func_1010 : IEntityCreator { }
+    public class Creator_Biz_3003 : IEntityCreator { }
+    public class Creator_Func_3003 : IEntityCreator { }
+    public class Creator_Biz_1013 : IEntityCreator { }
+    public class Creator_Func_1013 : IEntityCreator { }
+    public class Creator_Biz_1008 : IEntityCreator { }
+    public class Creator_Func_1008 : IEntityCreator { }
+    public class Creator_Biz_1014 : IEntityCreator { }
+    public class Creator_Func_1014 : IEntityCreator { }
+    public class Creator_Biz_1015 : IEntityCreator { }
+    public class Creator_Func_1015 : IEntityCreator { }
+    public class Creator_Biz_2008 : IEntityCreator { }
+    public class Creator_Func_2008 : IEntityCreator { }
+    public class Creator_Biz_2006 : IEntityCreator { }
+    public class Creator_Func_2006 : IEntityCreator { }
+    public class Creator_Biz_2007 : IEntityCreator { }
+    public class Creator_Func_2007 : IEntityCreator { }
+}

@@ -1,0 +1,7 @@
+namespace Telredor.TT
+{
+    public enum ExpCode
+    {
+        SystemFileNotFound
+    }
+}

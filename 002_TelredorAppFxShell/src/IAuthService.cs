@@ -1,0 +1,8 @@
+namespace Telredor.AppFx.Services
+{
+    public interface IAuthService
+    {
+        void Prepare();
+        bool Login();
+    }
+}

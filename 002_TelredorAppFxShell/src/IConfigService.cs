@@ -1,0 +1,7 @@
+namespace Telredor.AppFx.Services
+{
+    public interface IConfigService
+    {
+        void Shutdown();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telredor.TT
+{
+    public interface IEntityCreator
+    {
+    }
+}

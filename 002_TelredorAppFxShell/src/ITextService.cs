@@ -1,0 +1,6 @@
+namespace Telredor.AppFx.Services
+{
+    public interface ITextService
+    {
+    }
+}
