@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.IO;
 using System.Diagnostics;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using Telredor.AppFx;
@@ -54,8 +55,8 @@ namespace Telredor.AppFx.Shell
 
         /// <summary>
         /// Finds another process with the same name and the same executable path, so a copy started
-        /// from a different folder is not counted. Reading MainModule can throw for processes this
-        /// user cannot inspect.
+        /// from a different folder is not counted. Nor is a process this user cannot inspect, such as
+        /// another user's copy, whose MainModule throws.
         /// </summary>
         private static Process RunningInstance()
         {
@@ -64,7 +65,17 @@ namespace Telredor.AppFx.Shell
             Process[] selectNames = Process.GetProcessesByName(ps.ProcessName);
             // Excludes this process by Id so it never finds itself.
             Process RuningProcess = selectNames.Where(pitem => pitem.Id != ps.Id).
-                                        Where(pitem => pitem.MainModule.FileName == ps.MainModule.FileName).FirstOrDefault();
+                                        Where(pitem =>
+                                        {
+                                            try
+                                            {
+                                                return pitem.MainModule.FileName == ps.MainModule.FileName;
+                                            }
+                                            catch (Win32Exception)
+                                            {
+                                                return false;
+                                            }
+                                        }).FirstOrDefault();
             return RuningProcess;
 
 
