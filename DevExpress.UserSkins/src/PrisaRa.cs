@@ -2,7 +2,7 @@ namespace DevExpress.UserSkins {
     public class PrisaRa {
         public PrisaRa() { }
 
-        public string[] SkinInfo1 {
+        public string[] SkinInfo {
             get {
                 // Element 0 is the theme name, element 1 the resource prefix.
                 return new string[] { "PrisaRa", "prisara." };
