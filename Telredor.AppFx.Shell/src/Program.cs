@@ -64,7 +64,7 @@ namespace Telredor.AppFx.Shell
             Process ps = Process.GetCurrentProcess();
             Process[] selectNames = Process.GetProcessesByName(ps.ProcessName);
             // Excludes this process by Id so it never finds itself.
-            Process RuningProcess = selectNames.Where(pitem => pitem.Id != ps.Id).
+            return selectNames.Where(pitem => pitem.Id != ps.Id).
                                         Where(pitem =>
                                         {
                                             try
@@ -76,9 +76,6 @@ namespace Telredor.AppFx.Shell
                                                 return false;
                                             }
                                         }).FirstOrDefault();
-            return RuningProcess;
-
-
         }
 
         /// <summary>
